@@ -1,0 +1,7 @@
+namespace IonConfigTool
+{
+	/// <summary>
+	/// Receives a single text message to display.
+	/// </summary>
+	public delegate void DisplayDebugStringDelegate(string message);
+}
