@@ -1,7 +1,9 @@
+using System.Windows.Forms;
+
 namespace IonConfigTool
 {
-	/// <summary>
-	/// Receives a single text message to display.
-	/// </summary>
-	public delegate void DisplayDebugStringDelegate(string message);
+    /// <summary>
+    /// Takes the debug message text to be displayed.
+    /// </summary>
+    public delegate void DisplayDebugStringDelegate(string message);
 }

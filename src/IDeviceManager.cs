@@ -1,18 +1,23 @@
-using Ion.IonmDns;
-
 namespace IonConfigTool
 {
+    using Ion.IonmDns;
+
     /// <summary>
-    /// Adding and updating a device both take the same ServiceInfo.
+    /// Receives discovered devices as ServiceInfo and reports the local network details used by the
+    /// DNS process.
     /// </summary>
     public interface IDeviceManager
     {
         void AddDevice(ServiceInfo info);
         void UpdateDevice(ServiceInfo info);
 
+        // Identify current IP for DNS process
         string GetCurrentIp();
+
+        // Identify current Network interface
         string GetCurrentNetworkInterfaceName();
+
+        // Identify IP addresses of the current network interface
         string GetCurrentInterfaceIPAddresses();
     }
-
 }

@@ -1,8 +1,0 @@
-namespace IonConfigTool
-{
-    public delegate void UploadProgressChangedEventHandler(object sender, UploadProgressChangedEventArgs e);
-    /// <summary>
-    /// Gets only the progress value, with no sender or event args.
-    /// </summary>
-    public delegate void OnUploadProgressChangedEventHandler(double progress);
-}
