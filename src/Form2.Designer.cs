@@ -3,40 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
-using Ion.UI;
 
 namespace IonConfigTool
 {
-    internal class InternalXmlNode
-    {
-        public InternalXmlNode(System.Xml.XmlNode xmlNode)
-        {
-            this.XmlNode = xmlNode;
-        }
-
-        public System.Xml.XmlNode XmlNode { get; }
-
-        public override string ToString()
-        {
-            return string.Empty;
-        }
-    }
-
-    internal class InternalXElement
-    {
-        public InternalXElement(System.Xml.Linq.XElement xElement)
-        {
-            this.XElement = xElement;
-        }
-
-        public System.Xml.Linq.XElement XElement { get; }
-
-        public override string ToString()
-        {
-            return string.Empty;
-        }
-    }
-
     ///////////////////////////////////////////////////////////////////////////////
     //
     //                              MappingName

@@ -1,28 +1,44 @@
-using System.ComponentModel;
-
 namespace IonConfigTool
 {
-    public class UploadProgressChangedEventArgs: ProgressChangedEventArgs
+    public class UploadProgressChangedEventArgs : System.ComponentModel.ProgressChangedEventArgs
     {
-        public UploadProgressChangedEventArgs(int progressPercentage, object userToken) : base(progressPercentage, userToken)
+        private long m_BytesReceived;
+        private long m_TotalBytesToReceive;
+        private long m_BytesSent;
+        private long m_TotalBytesToSend;
+
+        public UploadProgressChangedEventArgs(int progressPercentage, object userToken)
+            : base(progressPercentage, userToken)
         {
         }
 
-        /// <summary>
-        /// The percentage and token go to the base class; with the shorter constructor, all four
-        /// byte counts stay 0.
-        /// </summary>
-        public UploadProgressChangedEventArgs(int progressPercentage, object userToken, long bytesSent, long totalBytesToSend, long bytesReceived, long totalBytesToReceive) : base(progressPercentage, userToken)
+        public UploadProgressChangedEventArgs(int progressPercentage, object userToken, long bytesSent, long totalBytesToSend, long bytesReceived, long totalBytesToReceive)
+            : base(progressPercentage, userToken)
         {
-            BytesReceived = bytesReceived;
-            TotalBytesToReceive = totalBytesToReceive;
-            BytesSent = bytesSent;
-            TotalBytesToSend = totalBytesToSend;
+            m_BytesReceived = bytesReceived;
+            m_TotalBytesToReceive = totalBytesToReceive;
+            m_BytesSent = bytesSent;
+            m_TotalBytesToSend = totalBytesToSend;
         }
 
-        public long BytesReceived { get; }
-        public long TotalBytesToReceive { get; }
-        public long BytesSent { get; }
-        public long TotalBytesToSend { get; }
+        public long BytesReceived
+        {
+            get { return m_BytesReceived; }
+        }
+
+        public long TotalBytesToReceive
+        {
+            get { return m_TotalBytesToReceive; }
+        }
+
+        public long BytesSent
+        {
+            get { return m_BytesSent; }
+        }
+
+        public long TotalBytesToSend
+        {
+            get { return m_TotalBytesToSend; }
+        }
     }
 }
