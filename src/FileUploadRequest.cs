@@ -8,7 +8,7 @@ namespace IonConfigTool
     /// <summary>
     /// Implementation of the multipart/form-data media type (<see href="http://www.faqs.org/rfcs/rfc2388.html"/>).
     /// </summary>
-    public class FileUploadRequest
+    public partial class FileUploadRequest
     {
         /// <summary>
         /// This sequence must not occur inside the file data or the part header, or the receiver

@@ -11,7 +11,7 @@ namespace IonConfigTool
 {
 	/*--------------------------------------------------------------------------
 	 * Ion WebRequest */
-	public class IonWebRequest
+	public static partial class IonWebRequest
 	{
 		// Lock object for thread safety
 		private static object m_Lock = new object();
@@ -155,53 +155,6 @@ namespace IonConfigTool
 			return wr;
 		}
 
-		public static IonWebResponse GetWebResponse(WebRequest request)
-		{
-			IonWebResponse response = new IonWebResponse();
-			
-			try {
-				bool bIsCompressed = false;
-				using (WebResponse wrep = request.GetResponse()) {
-					using (Stream resp = wrep.GetResponseStream()) {
-						if (wrep.Headers ["Content-Encoding"] != null &&
-						    wrep.Headers ["Content-Encoding"] == "gzip") {
-							bIsCompressed = true;
-						}
-						if (wrep.ContentType.StartsWith ("text/xml")) {
-							if (bIsCompressed) {
-								response.ParseResponse (resp, wrep.ContentLength, "text/xml");
-							} else {
-								string body;
-								using (StreamReader sr = new StreamReader (resp)) {
-									body = sr.ReadToEnd ();
-								}
-								if (body != null && body != string.Empty) {
-									response.ParseResponse (body);
-								}
-							}
-						} else if (wrep.ContentType.StartsWith ("image/jpeg")) {
-							response.ParseResponse (resp, wrep.ContentLength, "image/jpeg");
-						} else if (wrep.ContentType.StartsWith ("application/x-tar")) {
-							response.ParseResponse (resp, wrep.ContentLength, "application/x-tar");
-						} else {
-							return null;
-						}
-					}
-				}
-			}
-			catch(Exception ex)
-			{
-				response.Failed = true;
-				if (ex.Message.IndexOf("401") > 0 && ex.Message.IndexOf ("Unauthorized") > 0)
-					response.ErrorCode = "401";
-				else
-					response.ErrorCode = "500";
-				response.Message = ex.Message;
-			}
-			
-			return response;
-		}
-		
 		public static WebRequest GetWebRequest(string path, string queryString)
 		{
 			return GetWebRequest(ms_Host, ms_Port, ms_Username, ms_Password, ms_Domain, ms_Version.ToString(), ms_AuthenticationType, path, queryString, ms_IsSecure);

@@ -6,7 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace IonConfigTool
 {
-    public static class IonWebRequest
+    public static partial class IonWebRequest
     {
         private const string AUTHENTICATION_TYPE = "Digest";
         private const string IONAPI_VERSION = "100";
@@ -15,34 +15,10 @@ namespace IonConfigTool
         {
             // The timeout is in milliseconds: 300000 is five minutes.
             FileUploadRequest request = new FileUploadRequest(uri, 300000);
-            NetworkCredential networkCredentials = new NetworkCredential(ConfigurationSettings.Username, ConfigurationSettings.Password);
+            NetworkCredential networkCredentials = new NetworkCredential(Username, Password);
             request.Credentials = networkCredentials.GetCredential(request.RequestUri, AUTHENTICATION_TYPE);
 
             return request.SendFile(progressHandler, filePath, ref unauthorized);
-        }
-
-        public static WebRequest GetWebRequest(string uri, int timeout)
-        {
-            HttpWebRequest request = null;
-
-            // Cast on a HttpWebRequest objet otherwise we cant use Timeout property
-            request = (HttpWebRequest)WebRequest.Create(uri);
-
-            // This overload sends the version header as "ionapiversion"; the other overload sends
-            // "x-ionapiversion".
-            request.Headers["ionapiversion"] = IONAPI_VERSION; // custom header
-
-            request.ClientCertificates.Clear(); // no client side autentification required
-            request.ProtocolVersion = new Version("1.1");
-            request.Timeout = timeout;
-
-            NetworkCredential networkCredentials = new NetworkCredential(ConfigurationSettings.Username, ConfigurationSettings.Password);
-            // PreAuthenticate resends credentials only after a first challenge, so the first
-            // Digest exchange still costs a 401 round trip.
-            request.PreAuthenticate = true;
-            request.Credentials = networkCredentials.GetCredential(request.RequestUri, AUTHENTICATION_TYPE);
-
-            return request;
         }
 
         public static WebRequest GetWebRequest(string host, ushort port, string username, string password, string version, string authenticationType, string path, string queryString)
@@ -50,7 +26,7 @@ namespace IonConfigTool
             // The query string is appended as given, and the '?' is always added, so an empty
             // queryString leaves a trailing '?'. UriBuilder leaves the port out of the text when
             // it is the scheme's default.
-            string address = new UriBuilder(ConfigurationSettings.Scheme, host, port, path).ToString() + "?" + queryString;
+            string address = new UriBuilder(IsSecure ? "https" : "http", host, port, path).ToString() + "?" + queryString;
             WebRequest request = null;
 
             request = WebRequest.Create(address);
