@@ -1,0 +1,29 @@
+using Xunit;
+
+namespace IonConfigTool.Tests
+{
+    public class IonWebResponseTests
+    {
+        [Fact]
+        public void AnIonrspReplyGivesItsPayload()
+        {
+            IonWebResponse response = new IonWebResponse();
+            response.ParseResponse("<ionrsp stat=\"ok\"><device><name>cam</name></device></ionrsp>");
+
+            Assert.False(response.Failed);
+            Assert.Equal("<device><name>cam</name></device>", response.Payload);
+        }
+
+        [Fact]
+        public void AFailedReplyGivesItsErrorCodeAndMessage()
+        {
+            IonWebResponse response = new IonWebResponse();
+            response.ParseResponse("<ionrsp stat=\"fail\"><err code=\"42\" msg=\"No such setting\"/></ionrsp>");
+
+            Assert.True(response.Failed);
+            Assert.Equal("42", response.ErrorCode);
+            Assert.Equal("No such setting", response.Message);
+            Assert.Equal("", response.Payload);
+        }
+    }
+}
