@@ -89,7 +89,7 @@ namespace IonConfigTool
 			FileUploadRequest request = new FileUploadRequest(uri, 300000);
 			
 			// Set authentication
-			NetworkCredential cred = new NetworkCredential(ms_Username, ms_Password);
+			NetworkCredential cred = new NetworkCredential(ms_Username, ms_Password, ms_Domain);
 			request.Credentials = cred.GetCredential(request.RequestUri, IonWebRequest.ms_AuthenticationType);
 
             return request.SendFile(progressHandler, filePath);
@@ -115,7 +115,7 @@ namespace IonConfigTool
 				wr.Timeout = timeout;
 				
 				// Set authentication
-				NetworkCredential cred = new NetworkCredential(ms_Username, ms_Password);
+				NetworkCredential cred = new NetworkCredential(ms_Username, ms_Password, ms_Domain);
 				wr.PreAuthenticate = true;
 				wr.Credentials = cred.GetCredential(wr.RequestUri, IonWebRequest.ms_AuthenticationType);
 			}
@@ -147,7 +147,7 @@ namespace IonConfigTool
 				wr.Headers["x-ionapiversion"] = version;
 				
 				// Set authentication
-				NetworkCredential cred = new NetworkCredential(username, password);
+				NetworkCredential cred = new NetworkCredential(username, password, domain);
 				wr.PreAuthenticate = true;
 				wr.Credentials = cred.GetCredential(wr.RequestUri, authenticationType);
 			}

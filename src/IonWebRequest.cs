@@ -15,7 +15,7 @@ namespace IonConfigTool
         {
             // The timeout is in milliseconds: 300000 is five minutes.
             FileUploadRequest request = new FileUploadRequest(uri, 300000);
-            NetworkCredential networkCredentials = new NetworkCredential(Username, Password);
+            NetworkCredential networkCredentials = new NetworkCredential(Username, Password, Domain);
             request.Credentials = networkCredentials.GetCredential(request.RequestUri, AUTHENTICATION_TYPE);
 
             return request.SendFile(progressHandler, filePath, ref unauthorized);
