@@ -50,9 +50,7 @@ namespace IonConfigTool
                 // Allocate a 256k buffer (this size influences speed a little bit)
                 int uploadChunkSize = 1024 * 256;
 
-                // Share of the whole body, in percent, added for each chunk read. For a body of
-                // 1,048,576 bytes, a 262,144-byte chunk adds 25.
-                double progressIncPerUploadChunk = ((double)uploadChunkSize / (double)m_Request.ContentLength) * 100;
+                // Each read adds the share of the whole body, in percent, of the bytes it read.
                 double totalProgress = 0;
 
                 requestWriter.Write(boundaryBytes);
@@ -69,7 +67,7 @@ namespace IonConfigTool
                     {
                         // Write current chunk to the stream
                         requestWriter.Write(uploadChunk, 0, iBytesRead);
-                        totalProgress += progressIncPerUploadChunk;
+                        totalProgress += (double)iBytesRead / m_Request.ContentLength * 100;
 
                         // Call upload progress handler
                         if (progressHandler != null)
