@@ -89,7 +89,7 @@ namespace IonConfigTool
                 }
 
                 // Send request to server
-                HttpWebResponse response = (HttpWebResponse)m_Request.GetResponse();
+                using (HttpWebResponse response = (HttpWebResponse)m_Request.GetResponse())
                 // Only 200 counts as accepted; any other status falls through to false.
                 if (response.StatusCode == HttpStatusCode.OK)
                 {

@@ -124,8 +124,7 @@ namespace IonConfigTool
                     progressHandler?.Invoke(100.0);
                 } // using writer
 
-                HttpWebResponse response = (HttpWebResponse)m_Request.GetResponse();
-
+                using (HttpWebResponse response = (HttpWebResponse)m_Request.GetResponse())
                 // Only 200 OK counts as success; any other status returns false.
                 if (response.StatusCode == HttpStatusCode.OK)
                     return true;
