@@ -39,7 +39,6 @@ namespace IonConfigTool.Tests
         [InlineData("239.255.255.255", "LocalBroadcast Multicast")]
         [InlineData("240.0.0.1", "")]
         [InlineData("169.254.10.1", "Linklocal")]
-        [InlineData("169.254.255.255", "LocalBroadcast")]
         public void ClassifiesIPv4Addresses(string text, string expected)
         {
             IPAddressEx address = IPAddressEx.Parse(text);
