@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Net.Security;
 using System.Text;
 using System.IO;
 using System.IO.Compression;
@@ -104,7 +105,7 @@ namespace IonConfigTool
 	            if (ServicePointManager.ServerCertificateValidationCallback == null) {
 	                //Activate a custom validation of the certificate
 	                ServicePointManager.ServerCertificateValidationCallback += ( sender, certificate, chain, sslPolicyErrors) => {
-	                    return true;
+	                    return sslPolicyErrors == SslPolicyErrors.None;
 	                };
 	            }
 	            
@@ -139,7 +140,7 @@ namespace IonConfigTool
 	            if (ServicePointManager.ServerCertificateValidationCallback == null) {
 	                //Activate a custom validation of the certificate
 	                ServicePointManager.ServerCertificateValidationCallback += ( sender, certificate, chain, sslPolicyErrors) => {
-	                    return true;
+	                    return sslPolicyErrors == SslPolicyErrors.None;
 	                };
 	            }
 	            

@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Net;
+using System.Net.Security;
 using Xunit;
 
 namespace IonConfigTool.Tests
@@ -40,6 +41,16 @@ namespace IonConfigTool.Tests
 
             foreach (WebRequest request in requests)
                 Assert.Equal("<device><name>cam</name></device>", IonWebRequest.GetWebResponse(request).Payload);
+        }
+
+        [Fact]
+        public void OnlyACertificateWithoutPolicyErrorsIsAccepted()
+        {
+            IonWebRequest.GetWebRequest("/status.xml", "");
+            RemoteCertificateValidationCallback validate = ServicePointManager.ServerCertificateValidationCallback;
+
+            Assert.True(validate(null, null, null, SslPolicyErrors.None));
+            Assert.False(validate(null, null, null, SslPolicyErrors.RemoteCertificateChainErrors));
         }
 
         [Fact]
