@@ -50,9 +50,9 @@ namespace IonConfigTool
 
         public void ParseResponse(Stream stream, long length, string mime)
         {
-            MemoryStream memoryStream = null;
+            MemoryStream memoryStream = new MemoryStream();
             // The length sets the initial capacity only, and the stream grows if more bytes
-            // arrive. Nothing is buffered when the length is zero or unknown (-1).
+            // arrive. A zero or unknown (-1) length starts with an empty stream.
             if (length > 0)
             {
                 memoryStream = new MemoryStream((int)length);

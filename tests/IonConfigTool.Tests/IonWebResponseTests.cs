@@ -1,3 +1,6 @@
+using System.IO;
+using System.IO.Compression;
+using System.Text;
 using Xunit;
 
 namespace IonConfigTool.Tests
@@ -12,6 +15,23 @@ namespace IonConfigTool.Tests
 
             Assert.False(response.Failed);
             Assert.Equal("<device><name>cam</name></device>", response.Payload);
+        }
+
+        [Fact]
+        public void AGzipReplyOfUnknownLengthGivesItsPayload()
+        {
+            MemoryStream body = new MemoryStream();
+            using (GZipStream gzip = new GZipStream(body, CompressionMode.Compress, true))
+            {
+                byte[] xml = Encoding.UTF8.GetBytes("<config><port>80</port></config>");
+                gzip.Write(xml, 0, xml.Length);
+            }
+            body.Position = 0;
+
+            IonWebResponse response = new IonWebResponse();
+            response.ParseResponse(body, -1, "text/xml");
+
+            Assert.Equal("<config><port>80</port></config>", response.Payload);
         }
 
         [Fact]
