@@ -72,7 +72,10 @@ namespace IonConfigTool
                     }
                 }
             }
-            // Null when neither assembly holds the resource file for this culture.
+            // When neither assembly holds the resource file for this culture, the parent cultures
+            // are tried, down to the invariant one; null when none of them has a file.
+            if (set == null && tryParents && !culture.Equals(CultureInfo.InvariantCulture))
+                return InternalGetResourceSet(culture.Parent, createIfNotExists, tryParents);
             return set;
         }
 

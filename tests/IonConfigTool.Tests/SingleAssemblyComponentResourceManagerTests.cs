@@ -18,8 +18,8 @@ namespace IonConfigTool.Tests
             SingleAssemblyComponentResourceManager manager = new SingleAssemblyComponentResourceManager(typeof(ResourceOwner));
 
             Assert.Equal("Read from the manifest", manager.GetString("label.Text", CultureInfo.InvariantCulture));
-            // No file for this culture in the assembly, and no embedded resource assembly either.
-            Assert.Null(manager.GetString("label.Text", CultureInfo.GetCultureInfo("fr-FR")));
+            // No file for this culture or its parent in the assembly: the invariant one is used.
+            Assert.Equal("Read from the manifest", manager.GetString("label.Text", CultureInfo.GetCultureInfo("fr-FR")));
         }
     }
 }
