@@ -88,7 +88,7 @@ namespace IonConfigTool
                 byte[] bAddress = GetAddressBytes();
                 bAddress = SwapBytes(bAddress);
 
-                if (bAddress[0] == 255 || bAddress[1] == 255 || bAddress[2] == 255  ||  bAddress[3] == 255)
+                if (bAddress[0] == 255)
                     return true;
                 else
                     return false;
@@ -113,7 +113,7 @@ namespace IonConfigTool
         {
             get
             {
-                if (this >= s_LinkLocalStart && this < s_LinkLocalEnd)
+                if (this >= s_LinkLocalStart && this <= s_LinkLocalEnd)
                     return true;
                 else
                     return false;
@@ -130,8 +130,9 @@ namespace IonConfigTool
             byte[] bAddress1Swapped = this.SwapBytes(this.GetAddressBytes());
             byte[] bAddress2Swapped = this.SwapBytes(address.GetAddressBytes());
 
-            // Only the first four swapped bytes are read, so a 16-byte address is compared by its
-            // last four address bytes.
+            // Two IPv4 addresses are compared as numbers; any other pair by family and all bytes.
+            if (bAddress1Swapped.Length != 4 || bAddress2Swapped.Length != 4)
+                return base.Equals(comparand);
             uint uAddress1 = BitConverter.ToUInt32(bAddress1Swapped, 0);
             uint uAddress2 = BitConverter.ToUInt32(bAddress2Swapped, 0);
 

@@ -30,15 +30,25 @@ namespace IonConfigTool.Tests
             Assert.Throws<FormatException>(() => IPAddressEx.Parse("192.168.1.x"));
         }
 
+        [Fact]
+        public void IPv6AddressesAreEqualOnlyWhenAllTheirBytesAre()
+        {
+            Assert.True(IPAddressEx.Parse("2001:db8::1").Equals(IPAddressEx.Parse("2001:db8::1")));
+            Assert.False(IPAddressEx.Parse("2001:db8::1").Equals(IPAddressEx.Parse("2001:db9::1")));
+            Assert.False(IPAddressEx.Parse("::1.2.3.4").Equals(IPAddressEx.Parse("1.2.3.4")));
+        }
+
         [Theory]
         [InlineData("0.0.0.0", "Wildcard")]
         [InlineData("127.0.0.1", "Loopback")]
         [InlineData("255.255.255.255", "GlobalBroadcast LocalBroadcast")]
         [InlineData("192.168.1.255", "LocalBroadcast")]
+        [InlineData("10.255.0.1", "")]
         [InlineData("224.0.0.0", "Multicast")]
         [InlineData("239.255.255.255", "LocalBroadcast Multicast")]
         [InlineData("240.0.0.1", "")]
         [InlineData("169.254.10.1", "Linklocal")]
+        [InlineData("169.254.255.255", "LocalBroadcast Linklocal")]
         public void ClassifiesIPv4Addresses(string text, string expected)
         {
             IPAddressEx address = IPAddressEx.Parse(text);
