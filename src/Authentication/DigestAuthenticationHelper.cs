@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace IonConfigTool.Authentication
 {
@@ -39,9 +40,9 @@ namespace IonConfigTool.Authentication
                 return DigestAlgorithm.MD5;
 
             var algorithmId = algorithmString
-                .Replace("-sess", string.Empty)
                 .Trim()
-                .ToUpperInvariant();
+                .ToUpperInvariant()
+                .Replace("-SESS", string.Empty);
 
             switch(algorithmId)
             {
@@ -330,6 +331,13 @@ namespace IonConfigTool.Authentication
             for(int parserIndex = paramStartIndex; parserIndex < buffer.Length; parserIndex++)
             {
                 char ch = buffer[parserIndex];
+                // Inside quotes a backslash escapes the next character, so an escaped quote does not
+                // end the value.
+                if(foundQuotedString && ch == '\\' && parserIndex + 1 < buffer.Length - 1)
+                {
+                    parserIndex++;
+                    continue;
+                }
                 // Must check the "quote-char" invariant first, because we can encounter quote chars in any parser state.
                 if(ch == '"')
                     foundQuotedString = !foundQuotedString;
@@ -395,10 +403,10 @@ namespace IonConfigTool.Authentication
                             (parserIndex == buffer.Length - 2 && buffer[buffer.Length - 1] == '"'))
                             index++;
 
-                        // Keys are lowercased so lookups like ["nonce"] match any case. A repeated
-                        // key is added again, and the indexer then returns both values joined by a
-                        // comma.
-                        values.Add(currentKey.ToLower(), buffer.Substring(stateChangeIndex, index - stateChangeIndex));
+                        // Keys are lowercased so lookups like ["nonce"] match any case, and escaped
+                        // characters are unescaped. A repeated key is added again, and the indexer
+                        // then returns both values joined by a comma.
+                        values.Add(currentKey.ToLower(), Regex.Replace(buffer.Substring(stateChangeIndex, index - stateChangeIndex), @"\\(.)", "$1"));
                         currentKey = string.Empty;
                         stateChangeIndex = -1;
                         parserState = 0;
