@@ -133,7 +133,7 @@ namespace IonConfigTool
             m_KeyMapping.Add("serialnum2", "Serial Number 2");
             m_KeyMapping.Add("accesslevel", "Access Level");
             m_KeyMapping.Add("boardtype", "Board Type");
-            m_KeyMapping.Add("productid", "Product Type");
+            m_KeyMapping.Add("productid", "Product Id");
             m_KeyMapping.Add("datetimemode", "Date Time Mode");
             m_KeyMapping.Add("datetime", "Date Time");
             m_KeyMapping.Add("gmtoffset", "GMT Offset");
@@ -289,7 +289,7 @@ namespace IonConfigTool
             m_KeyMapping.Add("resolutionlist", "Resolution List");
             m_KeyMapping.Add("resolutionwidth", "Resolution Width");
             m_KeyMapping.Add("resolutionheight", "Resolution Height");
-            m_KeyMapping.Add("videoinputid", "Video Input Type");
+            m_KeyMapping.Add("videoinputid", "Video Input Id");
             m_KeyMapping.Add("videopositionx", "Video Postion X");
             m_KeyMapping.Add("videopositiony", "Video Postion Y");
             m_KeyMapping.Add("resolution", "Resolution");
@@ -346,7 +346,7 @@ namespace IonConfigTool
             m_KeyMapping.Add("serverdetecttimeout", "Server Detect Timeout");
             m_KeyMapping.Add("groomingmethod", "Grooming Method");
             m_KeyMapping.Add("maximumfileduration", "Maximum File Duration");
-            m_KeyMapping.Add("maximumfilesize", "Storage Supported");
+            m_KeyMapping.Add("maximumfilesize", "Maximum File Size");
             m_KeyMapping.Add("storageprofile", "Storage Profile");
             m_KeyMapping.Add("maxconcurrentplaybacksessions", "Max Concurrent Playback Sessions");
             m_KeyMapping.Add("customevents", "Custom Events");
