@@ -142,6 +142,7 @@ namespace IonConfigTool
                         {
                             unauthorized = true;
                         }
+                        httpWebResponse.Close();
                     }
                 }
             }
