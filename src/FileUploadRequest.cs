@@ -138,7 +138,7 @@ namespace IonConfigTool
                     HttpWebResponse httpWebResponse = (HttpWebResponse)wex.Response;
                     if (httpWebResponse != null)
                     {
-                        if (((HttpWebResponse)wex.Response).StatusCode == HttpStatusCode.Unauthorized)
+                        if (httpWebResponse.StatusCode == HttpStatusCode.Unauthorized)
                         {
                             unauthorized = true;
                         }
@@ -155,7 +155,7 @@ namespace IonConfigTool
         static byte[] GetBytes(string value)
         {
             // ASCII encoding turns each non-ASCII character, for example in a file name, into '?'.
-            return UTF8Encoding.ASCII.GetBytes(value);
+            return Encoding.ASCII.GetBytes(value);
         }
 
         /// <summary>

@@ -86,7 +86,7 @@ namespace IonConfigTool
                 {
                     // GetBuffer returns the whole backing array, which can be longer than the
                     // data, so the byte count is bounded by Length.
-                    Payload = UTF8Encoding.UTF8.GetString(m_BinaryPayload.GetBuffer(), 0, (int)m_BinaryPayload.Length);
+                    Payload = Encoding.UTF8.GetString(m_BinaryPayload.GetBuffer(), 0, (int)m_BinaryPayload.Length);
                 }
 
             }
