@@ -29,9 +29,8 @@ namespace IonConfigTool
         /// <param name="file">File path to be uploaded</param>
         public bool SendFile(OnUploadProgressChangedEventHandler progressHandler, string file)
         {
-            string bString = "--" + BOUNDARY_STRING + "\r\n";
             byte[] footer = GetBytes(string.Format("--{0}--\r\n", BOUNDARY_STRING));
-            byte[] boundaryBytes = GetBytes(bString);
+            byte[] boundaryBytes = GetBytes("--" + BOUNDARY_STRING + "\r\n");
             // The path is used as given for the filename in the part header.
             byte[] fileMultipartHeader = GetBytes(CreateMultipartHeader(file));
             // This is outside the try, so a missing file throws instead of returning false.

@@ -227,14 +227,12 @@ namespace IonConfigTool
         /// </summary>
         public static byte[] ConvertToBytes(uint uAddr)
         {
-            byte[] bytaFourByte = new byte[]
+            return new byte[]
             {(byte)(uAddr >> 24),
              (byte)(uAddr >> 16),
              (byte)(uAddr >>  8),
              (byte)(uAddr)  
             };
-
-            return bytaFourByte;
         }
 
         private byte[] SwapBytes(byte[] b)

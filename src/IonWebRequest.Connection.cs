@@ -74,8 +74,7 @@ namespace IonConfigTool
 		
 		public static string GetWebRequestUri(string path, string queryString)
 		{
-			string uri = new UriBuilder(ms_IsSecure ? "https" : "http", ms_Host, Convert.ToInt32(ms_Port), path).ToString() + "?" + queryString;
-			return uri;			
+			return new UriBuilder(ms_IsSecure ? "https" : "http", ms_Host, Convert.ToInt32(ms_Port), path).ToString() + "?" + queryString;
 		}
 		
 		public static bool UploadFile(string uri, string filePath)

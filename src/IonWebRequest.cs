@@ -27,9 +27,7 @@ namespace IonConfigTool
             // queryString leaves a trailing '?'. UriBuilder leaves the port out of the text when
             // it is the scheme's default.
             string address = new UriBuilder(IsSecure ? "https" : "http", host, port, path).ToString() + "?" + queryString;
-            WebRequest request = null;
-
-            request = WebRequest.Create(address);
+            WebRequest request = WebRequest.Create(address);
 
             request.Headers["x-ionapiversion"] = version; // custom header
 

@@ -195,7 +195,7 @@ namespace IonConfigTool.Authentication
                 int equalsIndex;
 
                 while(fieldStartIndex < challengeEndIndex && char.IsWhiteSpace(buffer[fieldStartIndex]))
-                    fieldStartIndex++;;
+                    fieldStartIndex++;
 
                 int keyEndIndex = fieldStartIndex;
                 while(keyEndIndex < challengeEndIndex
