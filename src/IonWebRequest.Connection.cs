@@ -28,7 +28,7 @@ namespace IonConfigTool
 		private static string ms_Host = null;
 		private static string ms_Port = "80";
 		private static int ms_Version = 100;
-		private static string ms_AuthenticationType = "Digest";
+		private static string ms_AuthenticationType = AUTHENTICATION_TYPE;
 		private static bool ms_IsSecure = false;
 
 		public static string Username {
@@ -90,7 +90,7 @@ namespace IonConfigTool
 			
 			// Set authentication
 			NetworkCredential cred = new NetworkCredential(ms_Username, ms_Password, ms_Domain);
-			request.Credentials = cred.GetCredential(request.RequestUri, IonWebRequest.ms_AuthenticationType);
+			request.Credentials = cred.GetCredential(request.RequestUri, ms_AuthenticationType);
 
             return request.SendFile(progressHandler, filePath);
 		}
@@ -117,7 +117,7 @@ namespace IonConfigTool
 				// Set authentication
 				NetworkCredential cred = new NetworkCredential(ms_Username, ms_Password, ms_Domain);
 				wr.PreAuthenticate = true;
-				wr.Credentials = cred.GetCredential(wr.RequestUri, IonWebRequest.ms_AuthenticationType);
+				wr.Credentials = cred.GetCredential(wr.RequestUri, ms_AuthenticationType);
 			}
 			
 			return wr;
