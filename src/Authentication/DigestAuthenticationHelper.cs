@@ -459,16 +459,6 @@ namespace IonConfigTool.Authentication
             {
                 byte[] hash = hashAlgorithm.ComputeHash(Encoding.UTF8.GetBytes(toBeHashed));
 
-                // Sha512_256 already yields 32 bytes, so this copy keeps the same 32 bytes.
-                if(algorithm == DigestAlgorithm.SHA512_256)
-                {
-                    var truncHash = new byte[32];
-
-                    Array.Copy(hash, truncHash, 32);
-
-                    hash = truncHash;
-                }
-
                 StringBuilder result = new StringBuilder();
 
                 foreach(var item in hash)
