@@ -14,7 +14,7 @@ namespace IonConfigTool
             m_XElement = xElement;
         }
 
-        public XElement xElement
+        public XElement XElement
         {
             get { return m_XElement; }
         }
